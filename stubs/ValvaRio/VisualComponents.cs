@@ -2,6 +2,7 @@
 // controls that the program builds its window from.
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace ValvaRio.VisualComponents {
@@ -31,6 +32,12 @@ namespace ValvaRio.VisualComponents {
       if (x + size.Width > area.Right) x = cursor.X - size.Width - 4;
       if (y + size.Height > area.Bottom) y = cursor.Y - size.Height - 4;
       return new Point(Math.Max(area.Left, x), Math.Max(area.Top, y));
+    }
+
+    /// <summary>The items of that name, those in drop-down menus included.</summary>
+    internal static ToolStripItem[] FindItems(ToolStripItemCollection items, string name) {
+      return items.Cast<ToolStripItem>().SelectMany(i => (i.Name == name ? new[] { i } : new ToolStripItem[0])
+        .Concat(i is ToolStripDropDownItem ? FindItems(((ToolStripDropDownItem)i).DropDownItems, name) : new ToolStripItem[0])).ToArray();
     }
 
     private static float factor;
@@ -67,8 +74,7 @@ namespace ValvaRio.VisualComponents {
   }
 
   public class MenuStripEx : MenuStrip {
-    /// <summary>The items of that name, nested ones included.</summary>
-    public ToolStripItem[] FindItems(string name) { return Items.Find(name, true); }
+    public ToolStripItem[] FindItems(string name) { return VisualComponent.FindItems(Items, name); }
   }
 
   public class ContextMenuStripEx : ContextMenuStrip { }
@@ -76,7 +82,7 @@ namespace ValvaRio.VisualComponents {
   /// <summary>A tool strip that can ignore the form's automatic scaling.</summary>
   public class ToolStripEx : ToolStrip {
     public bool IgnoreScaleControl { get; set; }
-    public ToolStripItem[] FindItems(string name) { return Items.Find(name, true); }
+    public ToolStripItem[] FindItems(string name) { return VisualComponent.FindItems(Items, name); }
     protected override void ScaleControl(SizeF factor, BoundsSpecified specified) {
       if (!IgnoreScaleControl) base.ScaleControl(factor, specified);
     }

@@ -140,6 +140,8 @@ namespace ValvaRio.CognitionMaster.VisualComponents {
         } catch (Exception) { continue; }
         foreach (Type type in types) {
           if (!type.IsVisible || type.IsAbstract || !type.IsSubclassOf(typeof(Plugin)) || type.GetConstructor(Type.EmptyTypes) == null) continue;
+          // The same assembly in the program folder and the shared folder gives each plug-in once.
+          if (this.plugins.Concat(loaded).Any(p => p.Name.FullName == type.FullName)) continue;
           AssemblyProductAttribute product = (AssemblyProductAttribute)Attribute.GetCustomAttribute(type.Assembly, typeof(AssemblyProductAttribute));
           PluginName name = new PluginName(type.Name, type.FullName, type.Assembly.GetName().Version.ToString(), product == null ? "" : product.Product, path);
           PluginConfiguration pluginConfiguration = this.GetPluginConfiguration(type);

@@ -142,6 +142,9 @@ namespace ValvaRio.VisualComponents {
         Navigation.ZoomAt(e.Delta > 0 ? ImageNavigation.Step : 1 / ImageNavigation.Step, e.Location);
     }
 
+    /// <summary>Takes the focus, so that the wheel and the keys reach the image under the mouse.</summary>
+    protected override void OnMouseEnter(EventArgs e) { base.OnMouseEnter(e); Focus(); }
+
     protected override void OnKeyDown(KeyEventArgs e) { base.OnKeyDown(e); UpdateCursor(); }
     protected override void OnKeyUp(KeyEventArgs e) { base.OnKeyUp(e); UpdateCursor(); }
 

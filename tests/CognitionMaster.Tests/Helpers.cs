@@ -33,6 +33,8 @@ namespace ValvaRio.CognitionMaster.Tests {
     public IImageFile File { get { return this.ImageFile; } }
     public Panel Tab { get { return this.TabContainer; } }
     public MenuEntry FileEntry() { return this.CreateFileMenuEntry(); }
+    public MenuEntry ContextEntry() { return this.CreateContextMenuEntry(); }
+    public void ContextMenu(ContextMenuStrip menu) { this.SetContextMenu(menu); }
     public void CreateTab(string name) { this.CreateTabContainer(name); }
     public void Release() { this.ReleaseTabContainer(); }
     public bool Open(string url) { return this.TryOpenImageFile(url); }

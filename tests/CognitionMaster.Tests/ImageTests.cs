@@ -53,8 +53,11 @@ namespace ValvaRio.CognitionMaster.Tests {
       Assert.Equal(10, recent.Length);
       Assert.Equal(first, recent[0].Url);
       Assert.Single(recent, l => l.Url == first);
-      Assert.Equal(10, ((System.Windows.Forms.ToolStripMenuItem)Host.MenuItem(control, "Open").OwnerItem).DropDownItems
-        .OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Text == Internals.Strings["ProgramMainMenu.RecentFiles"]).DropDownItems.Count);
+      var menu = ((System.Windows.Forms.ToolStripMenuItem)Host.MenuItem(control, "Open").OwnerItem).DropDownItems
+        .OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Text == Internals.Strings["ProgramMainMenu.RecentFiles"]);
+      Assert.Equal(10, menu.DropDownItems.Count);
+      menu.DropDownItems[1].PerformClick();
+      Assert.Equal(recent[1].Url, control.ImageFile.Url);
     }
 
     [Fact]

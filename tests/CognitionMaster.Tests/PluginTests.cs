@@ -57,10 +57,19 @@ namespace ValvaRio.CognitionMaster.Tests {
       plugin.CreateTab("Plug-in tab");
       Assert.Equal("Plug-in tab", control.tabs.TabPages.Cast<TabPage>().Single().Text);
       Assert.Same(control.tabs.TabPages[0], plugin.Tab.Parent);
-      Assert.False(((SplitContainer)control.tabs.Parent.Parent).Panel2Collapsed);
+      var split = (SplitContainer)control.tabs.Parent.Parent;
+      Assert.False(split.Panel2Collapsed);
+      Assert.Equal(450, split.SplitterDistance);
       plugin.Release();
       Assert.Empty(control.tabs.TabPages);
-      Assert.True(((SplitContainer)control.tabs.Parent.Parent).Panel2Collapsed);
+      Assert.True(split.Panel2Collapsed);
+
+      plugin.ContextEntry().Text = "Context";
+      var menu = new ContextMenuStrip();
+      plugin.ContextMenu(menu);
+      Assert.Same(menu, control.imageBox.ContextMenuStrip);
+      plugin.ContextMenu(null);
+      Assert.Equal("Context", control.imageBox.ContextMenuStrip.Items[0].Text);
 
       string path = Host.Picture(".raw");
       Assert.False(plugin.Open(path));

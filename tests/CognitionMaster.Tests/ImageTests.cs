@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using ValvaRio.CognitionMaster.Configuration;
 using ValvaRio.CognitionMaster.VisualComponents;
 using Xunit;
@@ -125,6 +127,25 @@ namespace ValvaRio.CognitionMaster.Tests {
         Color red = saved.GetPixel(13, 12);
         Assert.True(red.R > 200 && red.G < 60, red.ToString());
       }
+    }
+  
+    [Fact]
+    public void ADropOfOneImageFileOpensIt() {
+      var control = new ProgramControl(new ProgramConfiguration());
+      Type program = typeof(ProgramControl).Assembly.GetType("ValvaRio.CognitionMaster.Program");
+      program.GetField("programControl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, control);
+      Func<string[], DragEventArgs> drop = files => new DragEventArgs(new DataObject(DataFormats.FileDrop, files), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+      Action<string, DragEventArgs> call = (name, e) => program.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, e });
+      string path = Host.Picture();
+      DragEventArgs two = drop(new[] { path, Host.Picture() }), one = drop(new[] { path });
+      call("OnDragEnter", two);
+      call("OnDragDrop", two);
+      Assert.Equal(DragDropEffects.None, two.Effect);
+      Assert.Null(control.ImageFile);
+      call("OnDragEnter", one);
+      call("OnDragDrop", one);
+      Assert.Equal(DragDropEffects.All, one.Effect);
+      Assert.Equal(path, control.ImageFile.Url);
     }
   }
 }

@@ -241,13 +241,19 @@ namespace ValvaRio.CognitionMaster.VisualComponents {
     /// Asks for an image file with a filter made from the formats; null when cancelled.
     /// </summary>
     private string BrowseImageFilename() {
-      Func<ImageFormatInfo[], string> patterns = f => string.Join(";", f.SelectMany(x => x.Extensions).Select(x => "*" + x));
-      string filter = Internals.Strings[AllImages] + "|" + patterns(this.formats.ToArray());
-      foreach (ImageFormatInfo format in this.formats) filter += "|" + format.Name + "|" + patterns(new[] { format });
+      string filter = Internals.Strings[AllImages] + "|" + Patterns(this.formats);
+      foreach (ImageFormatInfo format in this.formats) filter += "|" + format.Name + "|" + Patterns(new[] { format });
       using (OpenFileDialog dialog = new OpenFileDialog()) {
         dialog.Filter = filter;
         return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
       }
+    }
+
+    /// <summary>
+    /// The file patterns of the formats for a file dialog's filter, as "*.bmp;*.png".
+    /// </summary>
+    private static string Patterns(IEnumerable<ImageFormatInfo> formats) {
+      return string.Join(";", formats.SelectMany(f => f.Extensions).Select(e => "*" + e));
     }
 
     /// <summary>

@@ -1,8 +1,8 @@
 // Stand-in for the maker's ValvaRio library, written for this program: screen helpers and the
 // controls that the program builds its window from.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace ValvaRio.VisualComponents {
@@ -36,8 +36,13 @@ namespace ValvaRio.VisualComponents {
 
     /// <summary>The items of that name, those in drop-down menus included.</summary>
     internal static ToolStripItem[] FindItems(ToolStripItemCollection items, string name) {
-      return items.Cast<ToolStripItem>().SelectMany(i => (i.Name == name ? new[] { i } : new ToolStripItem[0])
-        .Concat(i is ToolStripDropDownItem ? FindItems(((ToolStripDropDownItem)i).DropDownItems, name) : new ToolStripItem[0])).ToArray();
+      var found = new List<ToolStripItem>();
+      foreach (ToolStripItem item in items) {
+        if (item.Name == name) found.Add(item);
+        var dropDown = item as ToolStripDropDownItem;
+        if (dropDown != null) found.AddRange(FindItems(dropDown.DropDownItems, name));
+      }
+      return found.ToArray();
     }
 
     private static float factor;

@@ -45,10 +45,7 @@ namespace ValvaRio.CognitionMaster.Tests {
     public void SaveProfileWritesTheCurrentConfiguration() {
       var control = new ProgramControl(ConfigurationTests.Sample());
       string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".cmc");
-      Host.WhileShown<Form>(() => PluginTests.ClickExtras(control, "ProgramMainMenu.SaveProfile"), dialog => {
-        dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-        ((Button)dialog.AcceptButton).PerformClick();
-      });
+      Host.WhileShown<Form>(() => PluginTests.ClickExtras(control, "ProgramMainMenu.SaveProfile"), dialog => Host.ChooseFile(dialog, path));
       ConfigurationTests.AssertSame(ConfigurationTests.Sample(), ProgramConfiguration.FromFile(path));
     }
 

@@ -124,6 +124,12 @@ namespace ValvaRio.CognitionMaster.Tests {
       return seen;
     }
 
+    /// <summary>Types a path into the file name box of Mono's file dialog and accepts it.</summary>
+    internal static void ChooseFile(Form dialog, string path) {
+      dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+      ((Button)dialog.AcceptButton).PerformClick();
+    }
+
     /// <summary>Calls a protected Control method of the image box, as a window message would.</summary>
     internal static void Send(Control control, string method, EventArgs e) {
       typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)

@@ -30,6 +30,14 @@ namespace ValvaRio.CognitionMaster.Tests {
     }
 
     [Fact]
+    public void TheOpenButtonOpensTheChosenFile() {
+      var control = new ProgramControl(new ProgramConfiguration());
+      string path = Host.Picture(".gif");
+      Host.WhileShown<Form>(() => control.toolBar.InnerControl.FindItems("Open").Single().PerformClick(), dialog => Host.ChooseFile(dialog, path));
+      Assert.Equal(path, control.ImageFile.Url);
+    }
+
+    [Fact]
     public void FilesThatCannotBeOpenedGiveFalse() {
       var control = new ProgramControl(new ProgramConfiguration());
       string corrupt = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");

@@ -6,8 +6,8 @@ namespace ValvaRio.Collections {
   /// <summary>An ordered list that keeps duplicates.</summary>
   public class Collection<T> : IEnumerable<T> {
     public int Count { get { return items.Count; } }
-    public T this[int index] { get { return items[index]; } set { items[index] = value; } }
-    public virtual void Add(T item) { items.Add(item); }
+    public T this[int index] { get { return items[index]; } }
+    public void Add(T item) { items.Add(item); }
     public void AddRange(T[] range) { items.AddRange(range); }
     public bool Remove(T item) { return items.Remove(item); }
     public void Clear() { items.Clear(); }

@@ -35,8 +35,6 @@ namespace ValvaRio.Imaging {
 
     public IImageFile Open(string url) { return open(url); }
 
-    public override string ToString() { return Name; }
-
     private readonly Func<string, IImageFile> open;
   }
 

@@ -22,7 +22,6 @@ namespace ValvaRio.Imaging.Classification {
   public sealed class ObjectClass {
     public string Name { get; }
     public ObjectClass(string name) { Name = name; }
-    public override string ToString() { return Name; }
   }
 }
 

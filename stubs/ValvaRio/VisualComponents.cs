@@ -174,7 +174,6 @@ namespace ValvaRio.VisualComponents {
   public sealed class MenuEntry {
     public MenuEntry(ToolStripMenuItem item) { Accessory.EnsureNotNull("item", item); this.item = item; }
     public string Text { get { return item.Text; } set { item.Text = value; } }
-    public bool Enabled { get { return item.Enabled; } set { item.Enabled = value; } }
     public event EventHandler Click { add { item.Click += value; } remove { item.Click -= value; } }
     private readonly ToolStripMenuItem item;
   }

@@ -772,6 +772,11 @@ namespace ValvaRio.CognitionMaster.VisualComponents
 
       private bool UpdateRightClickSelection(Point location)
       {
+         if (!this.selectObjects)
+         {
+            return false;
+         }
+
          ImageObject imageObject = this.GetObjectAt(location);
 
          if (imageObject == null)

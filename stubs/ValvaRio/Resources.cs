@@ -53,8 +53,8 @@ namespace ValvaRio.Resources {
   }
 
   public enum TangoIcon {
-    DialogWarning, DocumentOpen, EditClear, EmblemSystem, PreferencesSystem, Search32x32,
-    StatusDialogInformation, ZoomFitBest, ZoomIn, ZoomOut
+    DialogError, DialogWarning, DocumentOpen, EditClear, EmblemSystem, PreferencesSystem, Search32x32,
+    ZoomFitBest, ZoomIn, ZoomOut
   }
 
   public static class TangoIconSet {

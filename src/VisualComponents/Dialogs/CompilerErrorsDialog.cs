@@ -249,8 +249,8 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             lv.SmallImageList.ImageSize  = new Size(size, size);
             // 32-bit depth keeps the alpha channel of the icons.
             lv.SmallImageList.ColorDepth = ColorDepth.Depth32Bit;
-            lv.SmallImageList.Images.Add(TangoIconSet.LoadIcon(TangoIcon.StatusDialogInformation));
             lv.SmallImageList.Images.Add(TangoIconSet.LoadIcon(TangoIcon.DialogWarning));
+            lv.SmallImageList.Images.Add(TangoIconSet.LoadIcon(TangoIcon.DialogError));
         }
     }
 }

@@ -63,11 +63,11 @@ namespace ValvaRio.CognitionMaster.VisualComponents
          // AutoClose is off, so the popup stays up until this control hides it on click, mouse
          // leave, mouse down or when the hovered object is dropped.
          this.popup.AutoClose = false;
-         this.popup.MouseClick += (param0, param1) =>
+         this.popup.MouseClick += (sender, e) =>
          {
             this.popup.Hide();
          };
-         this.popup.MouseLeave += (param0, param1) =>
+         this.popup.MouseLeave += (sender, e) =>
          {
             this.popup.Hide();
          };
@@ -85,7 +85,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents
          this.image = null;
          // Any pan or zoom moves the image under the cursor, so the hovered object and its popup
          // no longer match the pointer and are dropped.
-         this.Navigation.Changed += (param0, param1) =>
+         this.Navigation.Changed += (sender, e) =>
          {
             this.DropObject();
          };

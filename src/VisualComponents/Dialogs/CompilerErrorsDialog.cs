@@ -113,7 +113,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             btnOk.FlatStyle        = FlatStyle.System;
             btnOk.Anchor           = AnchorStyles.Right;
             btnOk.Parent           = pnl;
-            btnOk.Click           += (param0, param1) => DialogResult = DialogResult.OK;
+            btnOk.Click           += (sender, e) => DialogResult = DialogResult.OK;
             btnOk.KeyDown         += OnInternalKeyDown;
 
             // The image list must exist before any row sets ImageIndex in ShowDialog.

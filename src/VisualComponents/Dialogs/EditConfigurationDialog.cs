@@ -116,14 +116,14 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             pnlDefaultObjectColor.Parent           = tpGeneral;
             // Clicking the colour swatch opens the same colour picker as clicking the link beside
             // it.
-            pnlDefaultObjectColor.Click           += (param0, param1) => EditDefaultObjectColor();
+            pnlDefaultObjectColor.Click           += (sender, e) => EditDefaultObjectColor();
             
             lblDefaultObjectColor                  = new LinkLabel();
             lblDefaultObjectColor.Text             = Internals.Strings[DefaultColor];
             lblDefaultObjectColor.TextAlign        = ContentAlignment.MiddleLeft;
             lblDefaultObjectColor.SetBounds(40, 109, 520, 16);
             lblDefaultObjectColor.Parent           = tpGeneral;
-            lblDefaultObjectColor.LinkClicked     += (param0, param1) => EditDefaultObjectColor();
+            lblDefaultObjectColor.LinkClicked     += (sender, e) => EditDefaultObjectColor();
             lblDefaultObjectColor.KeyDown         += OnInternalKeyDown;
             
             pnlHighlightObjectColor                  = new Panel();
@@ -131,14 +131,14 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             // Placed 20 pixels below the default-colour swatch at y 110, so the two rows line up.
             pnlHighlightObjectColor.SetBounds(20, 130, 16, 16);
             pnlHighlightObjectColor.Parent           = tpGeneral;
-            pnlHighlightObjectColor.Click           += (param0, param1) => EditHighlightObjectColor();
+            pnlHighlightObjectColor.Click           += (sender, e) => EditHighlightObjectColor();
             
             lblHighlightObjectColor                  = new LinkLabel();
             lblHighlightObjectColor.Text             = Internals.Strings[HighColor];
             lblHighlightObjectColor.TextAlign        = ContentAlignment.MiddleLeft;
             lblHighlightObjectColor.SetBounds(40, 129, 520, 16);
             lblHighlightObjectColor.Parent           = tpGeneral;
-            lblHighlightObjectColor.LinkClicked     += (param0, param1) => EditHighlightObjectColor();
+            lblHighlightObjectColor.LinkClicked     += (sender, e) => EditHighlightObjectColor();
             lblHighlightObjectColor.KeyDown         += OnInternalKeyDown;
 
             btnOk                  = new Button();
@@ -148,7 +148,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             // control's left offset.
             btnOk.SetBounds(388, 239, 100, 22);
             btnOk.FlatStyle        = FlatStyle.System;
-            btnOk.Click           += (param0, param1) => DialogResult = DialogResult.OK;
+            btnOk.Click           += (sender, e) => DialogResult = DialogResult.OK;
             btnOk.KeyDown         += OnInternalKeyDown;
             AddControl(btnOk);
 
@@ -156,7 +156,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
             btnCancel.Text         = Internals.Strings[Cancel];
             btnCancel.SetBounds(494, 239, 100, 22);
             btnCancel.FlatStyle    = FlatStyle.System;
-            btnCancel.Click       += (param0, param1) => DialogResult = DialogResult.Cancel;
+            btnCancel.Click       += (sender, e) => DialogResult = DialogResult.Cancel;
             btnCancel.KeyDown     += OnInternalKeyDown;
             AddControl(btnCancel);
             

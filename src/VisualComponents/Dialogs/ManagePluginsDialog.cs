@@ -96,13 +96,13 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
       this.tsmiActivate = new ToolStripMenuItem();
       this.tsmiActivate.Text = Internals.Strings[Activate];
       this.tsmiActivate.Visible = false;
-      this.tsmiActivate.Click += delegate (Object param0, EventArgs param1) {
+      this.tsmiActivate.Click += delegate (Object sender, EventArgs e) {
         this.SetActivated(true);
       };
       this.tsmiDeactivate = new ToolStripMenuItem();
       this.tsmiDeactivate.Text = Internals.Strings[Deactivate];
       this.tsmiDeactivate.Visible = false;
-      this.tsmiDeactivate.Click += delegate (Object param0, EventArgs param1) {
+      this.tsmiDeactivate.Click += delegate (Object sender, EventArgs e) {
         this.SetActivated(false);
       };
       this.cms = new ContextMenuStripEx();
@@ -118,7 +118,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
       this.lv.View = View.Details;
       this.lv.MultiSelect = false;
       this.AddControl(lv);
-      this.lv.SelectedIndexChanged += delegate (Object param0, EventArgs param1) {
+      this.lv.SelectedIndexChanged += delegate (Object sender, EventArgs e) {
         this.UpdateContextMenu();
       };
       this.lv.KeyDown += OnInternalKeyDown;
@@ -141,7 +141,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
       this.btnOk.FlatStyle = FlatStyle.System;
       this.btnOk.Anchor = AnchorStyles.Right;
       this.btnOk.Parent = pnlButtons;
-      this.btnOk.Click += delegate (Object param0, EventArgs param1) {
+      this.btnOk.Click += delegate (Object sender, EventArgs e) {
         this.DialogResult = DialogResult.OK;
       };
       this.btnOk.KeyDown += OnInternalKeyDown;
@@ -152,7 +152,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
       this.btnCancel.FlatStyle = FlatStyle.System;
       this.btnCancel.Anchor = AnchorStyles.Right;
       this.btnCancel.Parent = pnlButtons;
-      this.btnCancel.Click += delegate (Object param0, EventArgs param1) {
+      this.btnCancel.Click += delegate (Object sender, EventArgs e) {
         this.DialogResult = DialogResult.Cancel;
       };
       this.btnCancel.KeyDown += OnInternalKeyDown;

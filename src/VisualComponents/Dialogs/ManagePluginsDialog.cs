@@ -89,7 +89,7 @@ namespace ValvaRio.CognitionMaster.VisualComponents.Dialogs {
     /// </summary>
     public ManagePluginsDialog() {
       this.Text = Internals.Strings[DefaultText];
-      this.Image = (Image) TangoIconSet.LoadIcon(TangoIcon.EmblemSystem);
+      this.Image = TangoIconSet.LoadIcon(TangoIcon.EmblemSystem);
       this.ClientSize = DEFAULT_SIZE;
       this.Resizable = true;
 

@@ -457,15 +457,15 @@ namespace ValvaRio.CognitionMaster.Configuration
 				CreateAttribute("Name", pc.Name, document, node);
 				CreateNode("Enabled", pc.Enabled.ToString(), document, node);
 				
-				XmlNode node2 = CreateNode("ManagedConfiguration", document, node);
+				XmlNode managedConfigurationNode = CreateNode("ManagedConfiguration", document, node);
 				
 				for (int j = 0; j < pc.ManagedConfiguration.Count; j++)
 				{
 					KeyValuePair kvp = pc.ManagedConfiguration[j];
 
-					XmlNode node3 = CreateNode("Entry", document, node2);
-					CreateAttribute("Key", kvp.Key, document, node3);
-					CreateAttribute("Value", kvp.Value, document, node3);
+					XmlNode entryNode = CreateNode("Entry", document, managedConfigurationNode);
+					CreateAttribute("Key", kvp.Key, document, entryNode);
+					CreateAttribute("Value", kvp.Value, document, entryNode);
 				}
 			}
 		}
@@ -557,7 +557,7 @@ namespace ValvaRio.CognitionMaster.Configuration
 			{
 				XmlNodeList entryList;
 				KeyValuePair kvp;
-				XmlNode plugin, node3;
+				XmlNode plugin, entryNode;
 				string name;
 				
 				plugin = pluginList[i];
@@ -574,11 +574,11 @@ namespace ValvaRio.CognitionMaster.Configuration
 
 				for (int j = 0; j < entryList.Count; j++)
 				{
-					node3 = entryList[j];
+					entryNode = entryList[j];
 
 					kvp = KeyValuePair.Empty;
-					kvp.Value = ReadAttribute("Value", node3);
-					kvp.Key = ReadAttribute("Key", node3);
+					kvp.Value = ReadAttribute("Value", entryNode);
+					kvp.Key = ReadAttribute("Key", entryNode);
 
 					plc.ManagedConfiguration.Add(kvp);
 				}

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using ValvaRio.Imaging.Segmentation;
 using ValvaRio.Resources;
 using ValvaRio.VisualComponents;
-using ValvaRio.Xml;
 
 namespace ValvaRio.CognitionMaster.VisualComponents {
 	/// <summary>

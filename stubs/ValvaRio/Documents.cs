@@ -58,7 +58,7 @@ namespace ValvaRio.Documents {
 
     /// <summary>The text of the child named <paramref name="name"/>; a missing child throws.</summary>
     protected static string ReadNode(string name, XmlNode parent) {
-      return ValvaRio.Xml.XmlNodes.Child(parent, name).InnerText;
+      return parent.SelectSingleNode(name).InnerText;
     }
 
     /// <summary>The value of an attribute, or null when the node has none of that name.</summary>
